@@ -43,7 +43,7 @@ namespace Branevia.Serialization {
                 return null;
             }
 
-            return new StreamReader(new MemoryStream(encoding.GetBytes(input)));
+            return new StreamReader(new MemoryStream(encoding.GetBytes(input)), encoding);
         }
 
         private static StreamReader GetReaderFromTextAsset(TextAsset input) {
