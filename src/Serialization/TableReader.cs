@@ -184,12 +184,12 @@ namespace Branevia.Serialization {
 
         internal TableReader(IList<string> header, IList<string> keys, List<List<float>> values)
             : base(keys, values) {
-            // Header positions count from the header's first field, including the key column's
-            // header.
-            for (int i = 0; i < header.Count; i++) {
+            // The key column's header names no value column, so each later header field maps to
+            // its position among the value columns.
+            for (int i = 1; i < header.Count; i++) {
                 var key = ParseValue<TColumn>(header[i]);
                 if (!_columnIndexConverter.ContainsKey(key)) {
-                    _columnIndexConverter.Add(key, i);
+                    _columnIndexConverter.Add(key, i - 1);
                 } else {
                     DebugMessenger.LogWarningFormat<TableReader<TLine, TColumn>>("Column key {0} present more than once", header[i]);
                 }
