@@ -106,10 +106,11 @@ namespace Branevia.Example {
                 if (manager != null) {
                     var animator = manager.GetComponentInChildren<Animator>();
                     foreach (var name in manager.LoadingModes.Select(entry => entry.InBool).Append("Show").Distinct()) {
-                        if (animator.GetBool(name) && raised.Add(name)) {
+                        var up = animator.GetBool(name);
+                        if (up && raised.Add(name)) {
                             log.WriteLine($"raised {name}");
                             manager.SetLoadScreenOn();
-                        } else if (!animator.GetBool(name) && raised.Remove(name)) {
+                        } else if (!up && raised.Remove(name)) {
                             log.WriteLine($"lowered {name}");
                             manager.SetLoadScreenOff();
                         }
