@@ -92,6 +92,7 @@ namespace Branevia.Tests {
             Assert.Equal(2f, table.GetValue(Item.Sword, Element.Ice));
             Assert.Equal(3f, table.GetValue(Item.Sword, Element.Wind));
             Assert.Throws<ArgumentException>(() => table.GetValue(Item.Sword, Element.Earth));
+            Assert.Equal(2f, TableReader.ReadFromCSV<string, string>("Item,Fire,Ice\nSword,1,2").GetValue("Sword", "Ice"));
         }
 
         [Fact]

@@ -121,10 +121,15 @@ namespace Branevia.Serialization {
         }
 
         /// <summary>
-        /// Only enum types are converted, by case-insensitive name match, so fire finds a member
-        /// named Fire; any other T, and any unmatched name, yields default(T).
+        /// A string T keeps the text as it is; enum types are converted by case-insensitive name
+        /// match, so fire finds a member named Fire; any other T, and any unmatched name, yields
+        /// default(T).
         /// </summary>
         protected static T ParseValue<T>(string val) {
+            if (typeof(T) == typeof(string)) {
+                return (T) (object) ParseValue(val);
+            }
+
             if (!typeof(T).IsEnum) {
                 return default(T);
             }
