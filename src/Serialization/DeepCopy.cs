@@ -10,9 +10,7 @@ namespace Branevia.Serialization {
         public static T Copy<T>(T original)
         {
             string data = JsonUtility.ToJson(original);
-            T deepCopy =  JsonUtility.FromJson<T>(data);
-
-            return deepCopy;
+            return JsonUtility.FromJson<T>(data);
         }
     }
 }
